@@ -15,6 +15,14 @@ namespace SplitMergeFile
         private bool isTxtM = true;
 
         /// <summary>
+        /// 注册代码页编码，使GB2312等编码可用
+        /// </summary>
+        static Easyfile()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
+        /// <summary>
         /// 分割文件
         /// </summary>
         /// <param name="filepath">文件完整路径</param>
@@ -35,7 +43,7 @@ namespace SplitMergeFile
                 {
                     throw new Exception("暂不支持非文本格式的分割！");
                 }
-                SplitTxt(filepath, newpath, maxsize, newname, type);
+                return SplitTxt(filepath, newpath, maxsize, newname, type);
             }
             else
             {
@@ -43,8 +51,7 @@ namespace SplitMergeFile
                 // the private byte splitter and not back to this method.
                 SplitFile(filepath, newpath, maxsize, newname);
             }
-            // This always returns true; failures show up as exceptions, and the false from
-            // SplitTxt is ignored.
+            // The byte split shows its failures as exceptions.
             return true;
         }
 
