@@ -19,12 +19,12 @@ namespace SplitMergeFile.Example
             }
             var file = args[0];
             var folder = args[1];
-            var maxsize = int.Parse(args[2]);
             var isTxt = !(args.Length > 3 && args[3] == "bin");
             var name = Path.GetFileName(file);
             var easyfile = new Easyfile();
             try
             {
+                var maxsize = int.Parse(args[2]);
                 if (isTxt)
                 {
                     Console.WriteLine("编码: " + easyfile.GetFileEncodeType(file, true).WebName);
