@@ -37,9 +37,10 @@ namespace SplitMergeFile.Example
                 // 分割后的文件为 name_1.ext, name_2.ext ...，按编号顺序合并
                 var parts = new List<string>();
                 var firstname = Path.Combine(folder, Path.GetFileNameWithoutExtension(name));
-                for (var i = 1; File.Exists(firstname + "_" + i + Path.GetExtension(name)); i++)
+                var lastname = Path.GetExtension(name);
+                for (var i = 1; File.Exists(firstname + "_" + i + lastname); i++)
                 {
-                    parts.Add(firstname + "_" + i + Path.GetExtension(name));
+                    parts.Add(firstname + "_" + i + lastname);
                     Console.WriteLine(parts[i - 1]);
                 }
                 var merged = Path.Combine(folder, "merged_" + name);
