@@ -88,7 +88,7 @@ namespace SplitMergeFile
             // 新建并打开文件的同时，返回一个FileStream （文件流）对象
             FileStream newfilestream = new FileStream(newfile, FileMode.Create, FileAccess.Write);
             // 将打开的文件包装到BinaryWriter对象中，以便执行写入操作
-            BinaryWriter nfsBW = new BinaryWriter(newfilestream);
+            using BinaryWriter nfsBW = new BinaryWriter(newfilestream);
 
             for (int i = 0; i < filepath.Count; i++)
             {
@@ -149,10 +149,10 @@ namespace SplitMergeFile
                 File.Delete(newfile);
             }
             // 新建并打开文件的同时，返回一个FileStream （文件流）对象
-            StreamWriter nfsBW = new StreamWriter(newfile, false, filetype);
+            using StreamWriter nfsBW = new StreamWriter(newfile, false, filetype);
             for (int i = 0; i < filepath.Count; i++)
             {
-                StreamReader cfsFS = new StreamReader(filepath.ElementAt(i), filetype);
+                using StreamReader cfsFS = new StreamReader(filepath.ElementAt(i), filetype);
                 // Each part is checked again and must detect to the same Encoding instance as the
                 // first part. Parts that differ throw after the output file has already been
                 // created.
@@ -213,12 +213,11 @@ namespace SplitMergeFile
             // cast overflows for files over 2 GB.
             int len = (int)fileinfo.Length;//获得文件长度
             // The chunk size is divided here, so for UTF-8 a maxsize of 3000 gives parts of 1000
-            // characters and a maxsize of 2 gives 0, which reads nothing and never reaches end of
-            // stream. The test compares the Encoding object itself, so it holds only when
-            // detection returned Encoding.UTF8.
+            // characters and a maxsize of 1 or 2 gives parts of 1 character. The test compares the
+            // Encoding object itself, so it holds only when detection returned Encoding.UTF8.
             if (filetype == Encoding.UTF8)//如果为utf-8
             {
-                maxsize = maxsize / 3;
+                maxsize = maxsize > 0 && maxsize < 3 ? 1 : maxsize / 3;
             }
             else if (filetype == Encoding.GetEncoding("gb2312"))//如果为GB2312
             {
@@ -256,6 +255,10 @@ namespace SplitMergeFile
                         count = cfsFS.Read(bFile, 0, len);
                     }
                     nfsBW.Write(bFile, 0, count);//写入
+                    if (count > 0 && char.IsHighSurrogate(bFile[count - 1]))
+                    {
+                        nfsBW.Write((char)cfsFS.Read());//代理对的后半个字符也写入此文件，不拆开一个字符
+                    }
                     nfsBW.Close();//关闭
                     // Subtracting maxsize, not count, keeps len in step with the requested chunk,
                     // not with the characters actually read.
@@ -348,9 +351,10 @@ namespace SplitMergeFile
             // 检测开头两个byte确定编码方式
             byte[] bom = cfsBR.ReadBytes(2);
             Encoding encodetype;
-            // Only a first byte of 0xEF or above counts as a byte order mark; any other first byte
-            // returns the default encoding when flag is true, and null when it is false.
-            if (bom[0] >= 0xef)
+            // Only a first byte of 0xEF or above counts as a byte order mark; any other first byte,
+            // or a file shorter than two bytes, returns the default encoding when flag is true, and
+            // null when it is false.
+            if (bom.Length == 2 && bom[0] >= 0xef)
             {
                 // A UTF-8 match checks only the first two mark bytes, and 0xEF 0xBB with a
                 // different third byte is still treated as UTF-8.

@@ -3,13 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SplitMergeFile.Tests
 {
     public class EasyfileTests : IDisposable
     {
-        private const string Text = "第一行 split\n第二行 merge\r\n第三行 end";
+        // 😀 是一个代理对，占下标8和9，正好跨过每份3个或9个字符的分界
+        private const string Text = "第一行 face😀 split\n第二行 merge\r\n第三行 end";
         private readonly string dir = Directory.CreateTempSubdirectory("easyfile").FullName;
         private readonly Easyfile easyfile = new Easyfile();
 
@@ -43,16 +45,24 @@ namespace SplitMergeFile.Tests
             return parts;
         }
 
-        [Fact]
-        public void TextSplitWritesNumberedPartsEachWithTheMark()
+        [Theory]
+        [InlineData(9, 12)]
+        [InlineData(2, 34)]
+        public void TextSplitWritesNumberedPartsEachWithTheMark(int maxsize, int count)
         {
             var file = Write("a.txt", Encode("utf-8", true));
             var folder = Path.Combine(dir, "parts");
 
-            Assert.True(easyfile.SplitFile(file, folder, 9, "a.txt", true));
+            var split = Task.Run(() => easyfile.SplitFile(file, folder, maxsize, "a.txt", true));
+            if (!split.Wait(TimeSpan.FromSeconds(5)))
+            {
+                // 分割停不下来时移走文件夹，让它写不下去而返回false
+                Directory.Move(folder, folder + "_stop");
+            }
+            Assert.True(split.Result);
 
             var parts = Parts(folder, "a", ".txt");
-            Assert.Equal((Text.Length + 2) / 3, parts.Count);
+            Assert.Equal(count, parts.Count);
             Assert.All(parts, p => Assert.Equal(Encoding.UTF8.GetPreamble(), File.ReadAllBytes(p).Take(3)));
             Assert.Equal(Text, string.Concat(parts.Select(p => File.ReadAllText(p))));
         }
@@ -115,6 +125,8 @@ namespace SplitMergeFile.Tests
             { new byte[] { 0xFE, 0xFF, 0x00, 0x61 }, false, Encoding.BigEndianUnicode },
             { new byte[] { 0x61, 0x62 }, true, Encoding.Default },
             { new byte[] { 0x61, 0x62 }, false, null },
+            { new byte[0], true, Encoding.Default },
+            { new byte[] { 0xFF }, false, null },
         };
 
         [Theory]
