@@ -149,10 +149,10 @@ namespace SplitMergeFile
                 File.Delete(newfile);
             }
             // 新建并打开文件的同时，返回一个FileStream （文件流）对象
-            using StreamWriter nfsBW = new StreamWriter(newfile, false, filetype);
+            using StreamWriter nfsSW = new StreamWriter(newfile, false, filetype);
             for (int i = 0; i < filepath.Count; i++)
             {
-                using StreamReader cfsFS = new StreamReader(filepath.ElementAt(i), filetype);
+                using StreamReader cfsSR = new StreamReader(filepath.ElementAt(i), filetype);
                 // Each part is checked again and must detect to the same Encoding instance as the
                 // first part. Parts that differ throw after the output file has already been
                 // created.
@@ -166,26 +166,26 @@ namespace SplitMergeFile
                 // Reading continues until end of stream, so a later read may be sized from a
                 // negative len.
                 int len = (int)fileinfo.Length;
-                while (!cfsFS.EndOfStream)
+                while (!cfsSR.EndOfStream)
                 {
                     char[] bFile;//新建存放每次读取的字符，临时的
                     int count;//实际读取的字符数
                     if (len < N)
                     {
                         bFile = new char[len];
-                        count = cfsFS.Read(bFile, 0, len);
+                        count = cfsSR.Read(bFile, 0, len);
                     }
                     else
                     {
                         bFile = new char[N];
-                        count = cfsFS.Read(bFile, 0, N);
+                        count = cfsSR.Read(bFile, 0, N);
                     }
-                    nfsBW.Write(bFile, 0, count);
+                    nfsSW.Write(bFile, 0, count);
                     len -= N;
                 }
-                cfsFS.Close();//关闭读取的文件，执行完一次内存就会被释放了，这样不至于 内存爆了
+                cfsSR.Close();//关闭读取的文件，执行完一次内存就会被释放了，这样不至于 内存爆了
             }
-            nfsBW.Close();//关闭成功创建的文件
+            nfsSW.Close();//关闭成功创建的文件
             return true;
         }
 
@@ -206,7 +206,7 @@ namespace SplitMergeFile
                 Directory.CreateDirectory(newpath);
             }
             var number = 1;//文件数量
-            StreamReader cfsFS;
+            StreamReader cfsSR;
             FileInfo fileinfo = new FileInfo(filepath);
             // len is the file size in bytes, while maxsize now counts characters; it only chooses
             // the buffer size, and the loop stops at end of stream, not when len runs out. The int
@@ -224,10 +224,10 @@ namespace SplitMergeFile
                 maxsize = maxsize / 2;
             }
             //开始读文件
-            cfsFS= new StreamReader(filepath, filetype);//以指定的filetype模式打开指定路径的文件，包装到StreamReader对象中
+            cfsSR= new StreamReader(filepath, filetype);//以指定的filetype模式打开指定路径的文件，包装到StreamReader对象中
             try
             {
-                while (!cfsFS.EndOfStream)
+                while (!cfsSR.EndOfStream)
                 {
                     // The base name and the extension are taken from the last dot, so "a.b.txt"
                     // gives parts named "a.b_1.txt".
@@ -238,28 +238,28 @@ namespace SplitMergeFile
                     {
                         File.Delete(newpath + "/" + firstname);
                     }
-                    StreamWriter nfsBW = new StreamWriter(newpath + "/" + firstname, false, filetype);// 新建并打开文件的同时，返回一个FileStream （文件流）对象
+                    StreamWriter nfsSW = new StreamWriter(newpath + "/" + firstname, false, filetype);// 新建并打开文件的同时，返回一个FileStream （文件流）对象
                     // 将打开的文件包装到StreamWriter对象中，以便执行写入操作
                     char[] bFile;//新建存放每次读取的字符，临时的  
                     int count;//实际读取的字符数
                     if (len >= maxsize)
                     {
                         bFile = new char[maxsize];
-                        count = cfsFS.Read(bFile, 0, maxsize);
+                        count = cfsSR.Read(bFile, 0, maxsize);
                     }
                     else
                     {
                         // When len has dropped to zero or below while characters remain, this
                         // branch allocates a zero-length or negative array.
                         bFile = new char[len];
-                        count = cfsFS.Read(bFile, 0, len);
+                        count = cfsSR.Read(bFile, 0, len);
                     }
-                    nfsBW.Write(bFile, 0, count);//写入
+                    nfsSW.Write(bFile, 0, count);//写入
                     if (count > 0 && char.IsHighSurrogate(bFile[count - 1]))
                     {
-                        nfsBW.Write((char)cfsFS.Read());//代理对的后半个字符也写入此文件，不拆开一个字符
+                        nfsSW.Write((char)cfsSR.Read());//代理对的后半个字符也写入此文件，不拆开一个字符
                     }
-                    nfsBW.Close();//关闭
+                    nfsSW.Close();//关闭
                     // Subtracting maxsize, not count, keeps len in step with the requested chunk,
                     // not with the characters actually read.
                     len -= maxsize;//计算剩余长度
@@ -268,10 +268,10 @@ namespace SplitMergeFile
             }
             catch
             {
-                cfsFS.Close();
+                cfsSR.Close();
                 return false;
             }
-            cfsFS.Close();//关闭初始文件
+            cfsSR.Close();//关闭初始文件
             return true;
         }
 
