@@ -295,7 +295,7 @@ namespace SplitMergeFile
 
             var len = cfsFS.Length;//获得文件长度
             long currentpos=0;//当前文件长度
-            var flag = 1;//文件标识           
+            var number = 1;//文件标识           
             var firstname = GetFileFirstName(newname);//获得文件名的第一位置
             var lastname = GetFileLastName(newname);//获得文件名的最后位置
             string newfilepath;//新文件地址
@@ -318,7 +318,7 @@ namespace SplitMergeFile
                 }
                 // Parts are numbered from 1 with no zero padding, so sorting the names as text
                 // puts _10 before _2 and callers must order the merge list by number.
-                newfilepath = newpath + "/" + firstname + "_" + flag + lastname;//新文件名
+                newfilepath = newpath + "/" + firstname + "_" + number + lastname;//新文件名
                 // FileMode.Create overwrites an existing part of the same name.
                 nfsFS = new FileStream(newfilepath, FileMode.Create, FileAccess.Write);// 新建并打开文件的同时，返回一个FileStream （文件流）对象
                 // 将打开的文件包装到BinaryWriter对象中，以便执行写入操作
@@ -330,7 +330,7 @@ namespace SplitMergeFile
                 //计算剩余长度
                 currentpos += readnumber;
                 //标识增加
-                flag += 1;
+                number += 1;
                 nfsFS.Close();
             }
             cfsFS.Close();//关闭初始文件
